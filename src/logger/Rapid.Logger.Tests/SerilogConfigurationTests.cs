@@ -1,0 +1,129 @@
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Serilog;
+using Serilog.Context;
+using Serilog.Events;
+using Xunit;
+
+namespace Rapid.Logger.Tests
+{
+    // Log.Logger is global: the tests stay in one class so that xunit runs them one at a time.
+    public class SerilogConfigurationTests
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        private string LogPath => Path.Combine(_folder, "log-.txt");
+
+        private string ReadLog()
+        {
+            Log.CloseAndFlush();
+            return File.ReadAllText(Directory.GetFiles(_folder).Single());
+        }
+
+        private static IConfiguration Settings(params (string Key, string Value)[] entries) =>
+            new ConfigurationBuilder()
+                .AddInMemoryCollection(entries.Select(e => new KeyValuePair<string, string?>(e.Key, e.Value)))
+                .Build();
+
+        private static void Write(string sourceContext, LogEventLevel level, string message) =>
+            Log.ForContext("SourceContext", sourceContext).Write(level, message);
+
+        [Fact]
+        public void Configure_MakesLogLevelsPrefixOverrides_ReadsTraceAndCritical_EnrichesFromLogContext()
+        {
+            new LoggerConfiguration()
+                .Configure(Settings(("Logging:LogLevel:Rapid", "Trace"), ("Logging:LogLevel:Microsoft", "Critical")))
+                .ToFile(LogPath)
+                .InitLogger();
+
+            Write("Rapid.Jobs", LogEventLevel.Verbose, "rapid verbose");
+            Write("Microsoft.Hosting", LogEventLevel.Error, "microsoft error");
+            Write("Microsoft.Hosting", LogEventLevel.Fatal, "microsoft fatal");
+            using (LogContext.PushProperty("User", "alice"))
+                Log.Information("done by {User}");
+
+            var log = ReadLog();
+            Assert.Contains("rapid verbose", log);
+            Assert.DoesNotContain("microsoft error", log);
+            Assert.Contains("microsoft fatal", log);
+            Assert.Contains("done by alice", log);
+        }
+
+        [Fact]
+        public void Configure_WithoutLogLevels_AppliesBuiltInDefaults()
+        {
+            new LoggerConfiguration().Configure(Settings()).ToFile(LogPath).InitLogger();
+
+            Write("Microsoft.Hosting", LogEventLevel.Information, "microsoft information");
+            Write("RapidApp.Api.Orders", LogEventLevel.Verbose, "api verbose");
+
+            var log = ReadLog();
+            Assert.DoesNotContain("microsoft information", log);
+            Assert.Contains("api verbose", log);
+        }
+
+        [Fact]
+        public void ReadFromAppSettings_AppliesSerilogSection()
+        {
+            new LoggerConfiguration()
+                .ReadFromAppSettings(Settings(("Serilog:MinimumLevel:Default", "Error")))
+                .ToFile(LogPath)
+                .InitLogger();
+
+            Log.Information("information");
+            Log.Error("error");
+
+            var log = ReadLog();
+            Assert.DoesNotContain("information", log);
+            Assert.Contains("error", log);
+        }
+
+        [Fact]
+        public void ToFile_WritesDailyFile_FromGivenLevel_InTemplate()
+        {
+            new LoggerConfiguration().MinimumLevel.Verbose().ToFile(LogPath, LogEventLevel.Information).InitLogger();
+
+            Log.Debug("below");
+            Log.Information("kept");
+
+            var log = ReadLog();
+            Assert.Matches(@"log-\d{8}\.txt$", Directory.GetFiles(_folder).Single());
+            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} [+-]\d\d:\d\d \[INF\] kept\r?\n$", log);
+        }
+
+        [Fact]
+        public void AddSerilog_ThenInitLogger_LogsThroughServiceProvider()
+        {
+            var services = new ServiceCollection();
+            services.AddSerilog().ToFile(LogPath).InitLogger();
+
+            using (var provider = services.BuildServiceProvider())
+                provider.GetRequiredService<ILogger<SerilogConfigurationTests>>().LogInformation("from services");
+
+            Assert.Contains("from services", ReadLog());
+        }
+
+        [Fact]
+        public async Task InitLoggerWithBuilder_AndUseSerilogs_LogWebHostAndRequests()
+        {
+            var builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseTestServer();
+            new LoggerConfiguration().ToFile(LogPath).InitLogger(builder);
+            var app = builder.Build();
+            app.UseSerilogs();
+            app.MapGet("/", (ILogger<SerilogConfigurationTests> logger) => logger.LogInformation("endpoint hit"));
+
+            await app.StartAsync();
+            await app.GetTestClient().GetAsync("/");
+            await app.StopAsync();
+
+            var log = ReadLog();
+            Assert.Contains("endpoint hit", log);
+            Assert.Contains("HTTP GET / responded 200", log);
+        }
+    }
+}
