@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Rapid.Logger.Tests
 {
-    // Log.Logger is global: the tests stay in one class so that xunit runs them one at a time.
+    // Log.Logger is global: one class runs these tests one at a time.
     public class SerilogConfigurationTests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -24,25 +24,20 @@ namespace Rapid.Logger.Tests
             return File.ReadAllText(Directory.GetFiles(_folder).Single());
         }
 
-        private static IConfiguration Settings(params (string Key, string Value)[] entries) =>
-            new ConfigurationBuilder()
-                .AddInMemoryCollection(entries.Select(e => new KeyValuePair<string, string?>(e.Key, e.Value)))
-                .Build();
+        private static IConfiguration Settings(Dictionary<string, string> entries) =>
+            new ConfigurationBuilder().AddInMemoryCollection(entries).Build();
 
-        private static void Write(string sourceContext, LogEventLevel level, string message) =>
-            Log.ForContext("SourceContext", sourceContext).Write(level, message);
+        private static Serilog.ILogger From(string sourceContext) => Log.ForContext("SourceContext", sourceContext);
 
         [Fact]
         public void Configure_MakesLogLevelsPrefixOverrides_ReadsTraceAndCritical_EnrichesFromLogContext()
         {
-            new LoggerConfiguration()
-                .Configure(Settings(("Logging:LogLevel:Rapid", "Trace"), ("Logging:LogLevel:Microsoft", "Critical")))
-                .ToFile(LogPath)
-                .InitLogger();
+            var settings = Settings(new() { ["Logging:LogLevel:Rapid"] = "Trace", ["Logging:LogLevel:Microsoft"] = "Critical" });
+            new LoggerConfiguration().Configure(settings).ToFile(LogPath).InitLogger();
 
-            Write("Rapid.Jobs", LogEventLevel.Verbose, "rapid verbose");
-            Write("Microsoft.Hosting", LogEventLevel.Error, "microsoft error");
-            Write("Microsoft.Hosting", LogEventLevel.Fatal, "microsoft fatal");
+            From("Rapid.Jobs").Verbose("rapid verbose");
+            From("Microsoft.Hosting").Error("microsoft error");
+            From("Microsoft.Hosting").Fatal("microsoft fatal");
             using (LogContext.PushProperty("User", "alice"))
                 Log.Information("done by {User}");
 
@@ -56,10 +51,10 @@ namespace Rapid.Logger.Tests
         [Fact]
         public void Configure_WithoutLogLevels_AppliesBuiltInDefaults()
         {
-            new LoggerConfiguration().Configure(Settings()).ToFile(LogPath).InitLogger();
+            new LoggerConfiguration().Configure(Settings(new())).ToFile(LogPath).InitLogger();
 
-            Write("Microsoft.Hosting", LogEventLevel.Information, "microsoft information");
-            Write("RapidApp.Api.Orders", LogEventLevel.Verbose, "api verbose");
+            From("Microsoft.Hosting").Information("microsoft information");
+            From("RapidApp.Api.Orders").Verbose("api verbose");
 
             var log = ReadLog();
             Assert.DoesNotContain("microsoft information", log);
@@ -69,10 +64,8 @@ namespace Rapid.Logger.Tests
         [Fact]
         public void ReadFromAppSettings_AppliesSerilogSection()
         {
-            new LoggerConfiguration()
-                .ReadFromAppSettings(Settings(("Serilog:MinimumLevel:Default", "Error")))
-                .ToFile(LogPath)
-                .InitLogger();
+            var settings = Settings(new() { ["Serilog:MinimumLevel:Default"] = "Error" });
+            new LoggerConfiguration().ReadFromAppSettings(settings).ToFile(LogPath).InitLogger();
 
             Log.Information("information");
             Log.Error("error");
