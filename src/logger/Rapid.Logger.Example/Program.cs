@@ -6,7 +6,6 @@ app.UseSerilogs();
 app.MapGet("/", (ILogger<Program> logger) =>
 {
     logger.LogInformation("Hello requested");
-    logger.LogDebug("Hello details");
     return "Hello from Rapid.Logger";
 });
 app.Run();

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,7 +10,6 @@ using Xunit;
 
 namespace Rapid.Logger.Tests
 {
-    // Log.Logger is global: one class runs these tests one at a time.
     public class SerilogConfigurationTests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
