@@ -30,12 +30,13 @@ namespace Rapid.Logger.Tests
         [Fact]
         public void Configure_MakesLogLevelsPrefixOverrides_ReadsTraceAndCritical_EnrichesFromLogContext()
         {
-            var settings = Settings(new() { ["Logging:LogLevel:Rapid"] = "Trace", ["Logging:LogLevel:Microsoft"] = "Critical" });
+            var settings = Settings(new() { ["Logging:LogLevel:Rapid"] = "Trace", ["Logging:LogLevel:Microsoft"] = "Critical", ["Logging:LogLevel:System"] = "None", ["Logging:LogLevel:Hangfire"] = "" });
             new LoggerConfiguration().Configure(settings).ToFile(LogPath).InitLogger();
 
             From("Rapid.Jobs").Verbose("rapid verbose");
             From("Microsoft.Hosting").Error("microsoft error");
             From("Microsoft.Hosting").Fatal("microsoft fatal");
+            From("System.Net").Fatal("system fatal");
             using (LogContext.PushProperty("User", "alice"))
                 Log.Information("done by {User}");
 
@@ -43,6 +44,7 @@ namespace Rapid.Logger.Tests
             Assert.Contains("rapid verbose", log);
             Assert.DoesNotContain("microsoft error", log);
             Assert.Contains("microsoft fatal", log);
+            Assert.DoesNotContain("system fatal", log);
             Assert.Contains("done by alice", log);
         }
 
@@ -51,11 +53,11 @@ namespace Rapid.Logger.Tests
         {
             new LoggerConfiguration().Configure(Settings(new())).ToFile(LogPath).InitLogger();
 
-            From("Microsoft.Hosting").Information("microsoft information");
+            Log.Information("default information");
             From("RapidApp.Api.Orders").Verbose("api verbose");
 
             var log = ReadLog();
-            Assert.DoesNotContain("microsoft information", log);
+            Assert.DoesNotContain("default information", log);
             Assert.Contains("api verbose", log);
         }
 

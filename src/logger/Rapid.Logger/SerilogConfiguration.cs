@@ -35,10 +35,14 @@ namespace Microsoft.Extensions.DependencyInjection
                 logOptions.LogLevel.Add("RapidApp.Api", Enum.GetName(LogEventLevel.Verbose));
             }
 
-            foreach (var prefix in logOptions.LogLevel)
+            foreach (var prefix in logOptions.LogLevel.Where(l => !string.IsNullOrEmpty(l.Value)))
             {
                 var value = prefix.Value == "Trace" ? "Verbose" : prefix.Value == "Critical" ? "Fatal" : prefix.Value;
-                loggerConfiguration.MinimumLevel.Override(prefix.Key, Enum.Parse<LogEventLevel>(value));
+                var level = value == "None" ? LevelAlias.Off : Enum.Parse<LogEventLevel>(value);
+                if (prefix.Key == "Default")
+                    loggerConfiguration.MinimumLevel.Is(level);
+                else
+                    loggerConfiguration.MinimumLevel.Override(prefix.Key, level);
             }
 
             return loggerConfiguration.Enrich.FromLogContext();
